@@ -20,7 +20,7 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
     /// </summary>
     [FuncLibPluginAttribute("FunctionBlockType", "SmartHilCANMM", new string[] { "TypeACANMMPlugin" }, new string[] { "SmartHil" }, "1.1.1")]
     [DebuggerDisplay("TypePlugin: {TypeId.typeName} {TypeId.pluginVersion}")]
-    public class CANMMTypePlugin : IFunctionBlockTypePlugin, IFunctionBlockMigrator, IBuildParticipantAdvanced
+    public partial class CANMMTypePlugin : IFunctionBlockTypePlugin, IFunctionBlockMigrator, IBuildParticipantAdvanced
     {
         #region Attributes
 
@@ -124,7 +124,7 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
                 this.DescriptionFilePathPiggyback.Add(PluginStrings.Block.PiggyBackConfigurations);
             }
 
-            var newPiggyBackConfigurations = Environment.ExpandEnvironmentVariables("%dSPACE_PiggybackConfigurations%\\Bus\\CANMM");
+            var newPiggyBackConfigurations = Path.Combine(Environment.ExpandEnvironmentVariables("%dSPACE_PiggybackConfigurations%"), "Bus", "CANMM");
             if (Directory.Exists(newPiggyBackConfigurations))
             {
                 this.DescriptionFilePathPiggyback.Add(newPiggyBackConfigurations);
@@ -161,7 +161,7 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
                 var productRoot = ProductEnvironment.GetProductRootDirectory().FullName;
 
                 // get default path
-                var standardWorkingPlace = Path.Combine(productRoot, "UserFiles\\" + PluginStrings.Block.UserFilesPiggybackSubDir);
+                var standardWorkingPlace = Path.Combine(productRoot, "UserFiles", PluginStrings.Block.UserFilesPiggybackSubDir);
 
                 var readSettings = AssemblyLoader.CreateObject<IReadSettings>("torneTec.Common.Configuration.ReadSettings");
 
@@ -614,6 +614,24 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
         }
 
         /// <summary>
+        /// Gets the valid piggyback configuration file names.
+        /// </summary>
+        internal List<string> PiggybackConfigurationFilenames
+        {
+            [DebuggerStepThrough]
+            get { return this.m_DescriptionFileNamesPiggybacks; }
+        }
+
+        /// <summary>
+        /// Gets the valid onboard transceiver configuration file names.
+        /// </summary>
+        internal List<string> OnBoardTransceiverConfigurationFilenames
+        {
+            [DebuggerStepThrough]
+            get { return this.m_DescriptionFileNamesOnBoardTransceivers; }
+        }
+
+        /// <summary>
         /// this method tests if the included xmldescriptionfile is a valid one
         /// </summary>
         /// <param name="xmlFile">filename including path</param>
@@ -934,8 +952,8 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
                 string modelName = Path.GetFileNameWithoutExtension(modelActions.ReferencedModel);
 
                 // get names
-                var srcFile = modelDir + @"\" + modelName + "_RTICANMM.cancfg";
-                var trgFile = appLink + @"\" + appName + ".cancfg";
+                var srcFile = Path.Combine(modelDir, modelName + "_RTICANMM.cancfg");
+                var trgFile = Path.Combine(appLink, appName + ".cancfg");
                 // copy to build results
                 if (File.Exists(srcFile))
                 {

@@ -2,16 +2,7 @@ using System.Security;
 using System.Xml.Serialization;
 using System.Xml.XPath;
 using System.Xml.Schema;
-using torneTec.Hcs.DataModel;
-using torneTec.Hcs.DataModel.PersistentModel;
-using torneTec.Hcs.DataModel.PluginSupportInterfaces;
 using torneTec.HostCoreServer.PluginIOFunctionLibrary;
-using torneTec.Hcs.ApplicationId;
-using torneTec.HostCoreServer.PluginIOFunctionLibrary.CorePluginAccess;
-using torneTec.Hcs.SerializeLib;
-using torneTec.Hcs.SignalChainGenerator.Interfaces;
-using torneTec.Hcs.ModelSupport.CoreModelTopology.Interface;
-using CmnDsConfigurationInterfaces = torneTec.Hcs.SystemConfiguration.Interfaces;
 using System.Diagnostics.CodeAnalysis;
 
 

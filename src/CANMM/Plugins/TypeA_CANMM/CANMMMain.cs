@@ -18,36 +18,8 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
   /// <summary>
   /// Represents a global lib entry (to store the corresponding block in there)
   /// </summary>
-  public class CANMMTypePlugin : TypeAPluginBase
+  public partial class CANMMTypePlugin : TypeAPluginBase
   {
-    private static int m_isRunning = 0;
-
-    /// <summary>
-    /// Returns a working copy of the CAN Multi Message block.
-    /// </summary>
-    /// <param name="parentFunctionBlock">
-    /// Parent (attached) functionblock.
-    /// </param>
-    /// <returns>The working copy of the CAN Multi Message block.</returns>
-    /// <exception cref="System.ArgumentNullException">
-    /// throws if parentFunctionBlock is null.
-    /// </exception>
-    internal static CANMMMainBlock TransmitCANMMBlock([NotNull] IPluginFunctionBlock parentFunctionBlock)
-    {
-      /* Create new working block */
-      CANMMMainBlock Container = new CANMMMainBlock(parentFunctionBlock);
-
-      return Container;
-    }
-
-    internal void RegisterForBuildProcess()
-    {
-      if (0 == m_isRunning)
-      {
-        m_isRunning = 1;
-      }
-    }
-
     #region IPluginIOFunction Members
 
     /// <summary>

@@ -34,10 +34,10 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin {
             public static readonly string UserFilesPiggybackSubDir = Path.Combine(@"PiggybackConfigurations", @"Bus", @"CANMM");
             // Folder where all piggyback-transceivers are located
             public static readonly string PiggyBackConfigurations =
-                Path.Combine(new FileInfo(AssemblyLoader.GetFullPathForFilename(PlugInDllName)).Directory.Parent.FullName, @"Plugins\Bus\CANMM\PiggybackConfigurations");
+                Path.Combine(new FileInfo(AssemblyLoader.GetFullPathForFilename(PlugInDllName)).Directory.Parent.FullName, "Plugins", "Bus", "CANMM", "PiggybackConfigurations");
             // Folder where all on-board-transceivers are located
             public static readonly string OnBoardTransceiverConfigurations =
-                Path.Combine(new FileInfo(AssemblyLoader.GetFullPathForFilename(PlugInDllName)).Directory.Parent.FullName, @"Plugins\Bus\CANMM\TransceiverConfigurations");
+                Path.Combine(new FileInfo(AssemblyLoader.GetFullPathForFilename(PlugInDllName)).Directory.Parent.FullName, "Plugins", "Bus", "CANMM", "TransceiverConfigurations");
 
         }
 

@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using torneTec.HostCoreServer.SystemConfiguration;
-using torneTec.HostCoreServer.Plugin;
 using torneTec.HostCoreServer;
 using torneTec.HostCoreServer.DataModelActions;
 using torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin.Messages;
@@ -950,6 +949,18 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
             }
 
             AttachCustomChecks();
+        }
+
+        /// <summary>
+        /// Completes the configuration of a block created by the TypeA creation event, as InitializeMainBlock does before an extension exists.
+        /// </summary>
+        /// <param name="blockType">The function block type of the block.</param>
+        internal void CreateBlock(IPluginFunctionBlockType blockType)
+        {
+            var typePlugin = (CANMMTypePlugin)blockType.Plugin;
+            PiggybackConfigurationFilenames = typePlugin.PiggybackConfigurationFilenames;
+            OnBoardTransceiverConfigurationFilenames = typePlugin.OnBoardTransceiverConfigurationFilenames;
+            PostInitializeFunctionBlocks();
         }
 
         /// <summary>

@@ -1,7 +1,5 @@
 using System;
 using torneTec.HostCoreServer;
-using torneTec.HostCoreServer.PluginSystem;
-using torneTec.HostCoreServer.PluginSystem.UserInterface.ExtensionPoints;
 
 namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
 {

@@ -50,6 +50,14 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
 		}
 
 		/// <summary>
+		/// Reads the element with the specified name from the specified serialize node as string; the element must exist.
+		/// </summary>
+		public static string ReadStringFromNode(ICoreSerializeNode serializeNode, string name)
+		{
+			return ReadStringFromNode(serializeNode, name, false);
+		}
+
+		/// <summary>
 		/// Reads the element with the specified name from the specified serialize node as boolean.
 		/// </summary>
 		/// <param name="serializeNode">the serialize node containing the element</param>
@@ -164,6 +172,14 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
 				return obj as string;
 			}
 
+		}
+
+		/// <summary>
+		/// Reads the element with the specified name from the selection node of the specified serialize node as string; the selection node must exist.
+		/// </summary>
+		public static string ReadStringFromSelectionNode(ICoreSerializeNode serializeNode, string name)
+		{
+			return ReadStringFromSelectionNode(serializeNode, name, false);
 		}
 
 		/// <summary>
