@@ -1,0 +1,5 @@
+/* ISO11898_2_CAN: C module of the on-board ISO 11898-2 high-speed CAN transceiver. */
+#ifndef ISO11898_2_CAN_H
+#define ISO11898_2_CAN_H
+
+#endif

@@ -1,0 +1,2 @@
+/* ISO11898_2_CAN_FT: C module of the on-board ISO 11898-2 high-speed CAN with feed-through transceiver. */
+#include "ISO11898_2_CAN_FT.h"
