@@ -68,7 +68,7 @@ namespace torneTec.HostCoreServer
     /// <summary>The host's function-block type: creates, reopens, edits, links and deletes blocks of one type plug-in.</summary>
     public class FunctionBlockType : IPluginFunctionBlockType
     {
-        private static readonly Dictionary<string, int> counters = new Dictionary<string, int>();
+        private int created;
 
         private FunctionBlockType(object plugin, IFunctionLibraryRoot root)
         {
@@ -100,10 +100,7 @@ namespace torneTec.HostCoreServer
         /// <summary>Creates a new block, through the TypeA creation event when asked.</summary>
         public IPluginFunctionBlock NewBlock(bool creationEvent)
         {
-            string description = TypePlugin.Description;
-            int n;
-            lock (counters) { counters.TryGetValue(description, out n); counters[description] = ++n; }
-            var block = new PluginFunctionBlock(this, description + " #" + n, new WorkingNode("RootNode"));
+            var block = new PluginFunctionBlock(this, TypePlugin.Description + " #" + ++created, new WorkingNode("RootNode"));
             TypePlugin.AddBlockStructure(block);
             if (creationEvent)
             {
@@ -119,6 +116,7 @@ namespace torneTec.HostCoreServer
         {
             var reopened = Load(Plugin.GetType(), FuncLibRoot, out error);
             if (reopened == null) return null;
+            reopened.created = created;
             foreach (PluginFunctionBlock saved in FcnBlocks)
             {
                 var block = new PluginFunctionBlock(reopened, saved.Name, saved.Node.DeepCopy());
