@@ -30,7 +30,7 @@ namespace torneTec.Common.MessageHandler
         public override string ToString()
         {
             return string.Format("{0} {1}/{2} {3} {4}({5})", Severity, MainModuleNumber, SubModuleNumber, MessageCode, GetType().Name,
-                string.Join(", ", parameters.Select(p => Convert.ToString(p))));
+                string.Join(", ", parameters.Select(p => (Convert.ToString(p) ?? "").Split('\n')[0].TrimEnd())));
         }
     }
 
