@@ -72,7 +72,7 @@ namespace CANMM.Example
         {
             var serializer = new XmlSerializer();
             var node = serializer.Read(File.OpenText(blockFile));
-            for (int v = funcLibVersion; v <= 4; v++) ((CANMMTypePlugin)type.Plugin).MigrateFunctionBlock(v, node);
+            type.Migrate(funcLibVersion, node);
             serializer.Write(Console.Out, node);
             Console.WriteLine();
             PrintMessages();

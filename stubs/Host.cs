@@ -139,6 +139,12 @@ namespace torneTec.HostCoreServer
             return result;
         }
 
+        /// <summary>Opening a project saved with function library version V: MigrateFunctionBlock(v, node) for v = V ... 4.</summary>
+        public void Migrate(int funcLibVersion, ICoreSerializeNode blockNode)
+        {
+            for (int v = funcLibVersion; v <= 4; v++) ((IFunctionBlockMigrator)Plugin).MigrateFunctionBlock(v, blockNode);
+        }
+
         public void Delete(IPluginFunctionBlock block)
         {
             if (block.Extension != null) block.Extension.Dispose();
