@@ -106,16 +106,22 @@ namespace torneTec.HostCoreServer
         public void Link(IPluginFunctionBlock block)
         {
             var configPort = Ports.First(p => p.OwnType == "CANMM");
-            foreach (PluginFunctionSignal signal in block.DeepFunctionPorts.OfType<PluginFunctionSignal>())
+            var modelLink = (PluginFunctionSignal)((IPluginFunction)block.GetSubElement("MatlabBridge")).GetFunctionPort("ModelLink");
+            Link(modelLink, configPort);
+            foreach (PluginFunctionSignal signal in block.DeepFunctionPorts.OfType<PluginFunctionSignal>().Where(s => s != modelLink))
             {
-                var port = signal.Name == "ModelLink" && signal.Function.Name == "MatlabBridge" ? configPort : Ports.FirstOrDefault(p => p.Name == signal.Name && p != configPort);
-                if (port == null) continue;
-                var link = new Link(port, signal);
-                signal.Links.Add(link);
-                port.Links.Add(link);
-                signal.RaiseLinkChanged(LinkFireReason.Added, port);
-                port.RaiseLinkChanged(LinkFireReason.Added, signal);
+                var port = Ports.FirstOrDefault(p => p.Name == signal.Name && p != configPort);
+                if (port != null) Link(signal, port);
             }
+        }
+
+        private static void Link(PluginFunctionSignal signal, ModelPort port)
+        {
+            var link = new Link(port, signal);
+            signal.Links.Add(link);
+            port.Links.Add(link);
+            signal.RaiseLinkChanged(LinkFireReason.Added, port);
+            port.RaiseLinkChanged(LinkFireReason.Added, signal);
         }
 
         public void Unlink(IPluginFunctionBlock block)

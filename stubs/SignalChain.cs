@@ -345,13 +345,14 @@ namespace torneTec.HostCoreServer.SignalChainGenerator
         private string Render()
         {
             var sim = CCodeGenerator.CodeModules.Get("SimEngine");
+            var placed = transferFunctions.Select(tf =>
+            {
+                string variable = System.Text.RegularExpressions.Regex.Replace(tf.Key, "[^A-Za-z0-9_]", "_");
+                return new KeyValuePair<string, string>(tf.Key, tf.Value(variable + "_out", new[] { variable + "_in" }));
+            }).ToList();
             foreach (var variable in GlobalVariables) sim.CodeSections.ByName("GlobalVariables").InsertCodeByLevel(variable + "\n", ECodeTopLevelClaims.Legacy, 0);
             foreach (var entry in ResourceMap.Select((r, i) => "g_ResourceMap[" + i + "] = " + r + ";\n")) sim.CodeSections.ByName("ResourceMap").InsertCodeByLevel(entry, ECodeTopLevelClaims.Legacy, 0);
-            foreach (var tf in transferFunctions)
-            {
-                string code = tf.Value(tf.Key + "_out", new[] { tf.Key + "_in" });
-                sim.CodeSections.ByName(tf.Key).InsertCodeByLevel(code, ECodeTopLevelClaims.Legacy, 0);
-            }
+            foreach (var code in placed) sim.CodeSections.ByName(code.Key).InsertCodeByLevel(code.Value, ECodeTopLevelClaims.Legacy, 0);
             var sb = new StringBuilder();
             foreach (var module in CCodeGenerator.CodeModules.All) sb.Append(module.Render());
             sb.AppendLine("// ---- make input");
