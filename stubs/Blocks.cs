@@ -122,6 +122,7 @@ namespace torneTec.HostCoreServer
 
         public IPluginFunctionSignal AddNewFunctionSignal(string name, SignalFlowDirection direction, string dataType, double maxDefault, double minDefault, double rangeMin, double rangeMax, string comment, int sortIndex)
         {
+            if (PortsNode.GetNode(name) != null) return (IPluginFunctionSignal)GetFunctionPort(name);
             var node = new WorkingNode(name);
             Set(node, "Kind", "Signal"); Set(node, "Direction", direction.ToString()); Set(node, "DataType", dataType);
             Set(node, "RangeMin", rangeMin); Set(node, "RangeMax", rangeMax); Set(node, "SortingIndex", sortIndex);
@@ -136,6 +137,7 @@ namespace torneTec.HostCoreServer
 
         public IPluginFunctionEventPort AddNewFunctionEvent(string name, int sortIndex)
         {
+            if (PortsNode.GetNode(name) != null) return (IPluginFunctionEventPort)GetFunctionPort(name);
             var node = new WorkingNode(name);
             Set(node, "Kind", "Event"); Set(node, "SortingIndex", sortIndex);
             PortsNode.Add(node);

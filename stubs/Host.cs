@@ -1,21 +1,15 @@
-// Stand-in for the HostCoreServer host: the function-block type, function library, application and model,
+// Stand-in for the HostCoreServer API: the host's function-block type, function library, application and model,
 // each calling the plug-in in the host's order.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using System.Linq;
 using System.Reflection;
-using torneTec.Common.Foundation.BasicDataStructureInterfaces;
 using torneTec.Common.MessageHandler;
 using torneTec.HostCoreServer.ApplicationFrame;
 using torneTec.HostCoreServer.HwResourceManagement;
-using torneTec.HostCoreServer.ModelSupport;
 using torneTec.HostCoreServer.PluginIOFunctionLibrary;
-using torneTec.HostCoreServer.Serialization;
 using torneTec.HostCoreServer.SignalChainGenerator;
-using torneTec.HostCoreServer.SystemConfiguration;
 
 namespace torneTec.HostCoreServer
 {

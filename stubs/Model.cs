@@ -1,4 +1,4 @@
-// Stand-in for the HostCoreServer host: the model's configuration (model blocks and ports read from a model file),
+// Stand-in for the HostCoreServer API: the host's model configuration (model blocks and ports read from a model file),
 // model links and model changes.
 using System;
 using System.Collections;
