@@ -62,9 +62,7 @@ namespace CANMM.Tests
                 string description = File.ReadAllText(TestHost.DataFile("PiggyA.xml"));
                 string folder = host.PiggybackFolder(new KeyValuePair<string, string>("PiggyA.xml", description),
                     new KeyValuePair<string, string>("PiggyB.xml", description.Replace("Slew Rate", "Edge Rate").Replace("PinC", "PinD")));
-                System.Environment.SetEnvironmentVariable("dSPACE_PiggybackConfigurations", folder);
-                System.Exception error;
-                host.Type = FunctionBlockType.Load(typeof(torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin.CANMMTypePlugin), host.Root, out error);
+                host.Load(folder);
                 var block = host.NewBlock();
                 host.Type.Edit(block, "ChannelType", "Bus");
                 host.Type.Edit(block, "TransceiverType", "PIGGYBACK");

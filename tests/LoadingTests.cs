@@ -17,9 +17,9 @@ namespace CANMM.Tests
                 string good = File.ReadAllText(TestHost.DataFile("PiggyA.xml"));
                 string folder = host.PiggybackFolder(new KeyValuePair<string, string>("GoodOne.xml", good), new KeyValuePair<string, string>("GoodTwo.xml", good),
                     new KeyValuePair<string, string>("Broken.xml", "<BusPiggybackConfiguration><unclosed></BusPiggybackConfiguration>"));
-                System.Environment.SetEnvironmentVariable("dSPACE_PiggybackConfigurations", folder);
                 torneTec.Common.MessageHandler.MessageLog.Clear();
-                var plugin = new CANMMTypePlugin();
+                host.Load(folder);
+                var plugin = host.Plugin;
 
                 Assert.Equal("SmartHil", plugin.TypeId.system);
                 Assert.Equal("SmartHil_CANMultiMessage", plugin.TypeId.typeName);

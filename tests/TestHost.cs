@@ -19,8 +19,14 @@ namespace CANMM.Tests
         {
             MessageLog.Clear();
             string folder = piggybacks.Length == 0 ? null : PiggybackFolder(piggybacks.Select(p => new KeyValuePair<string, string>(p, File.ReadAllText(DataFile("PiggyA.xml")))).ToArray());
-            Environment.SetEnvironmentVariable("dSPACE_PiggybackConfigurations", folder);
             Root = new FunctionLibraryRoot(new Application("App"));
+            Load(folder);
+        }
+
+        /// <summary>Loads the type plug-in as the host does, with the given piggyback folder.</summary>
+        public void Load(string piggybackFolder)
+        {
+            Environment.SetEnvironmentVariable("dSPACE_PiggybackConfigurations", piggybackFolder);
             Exception error;
             Type = FunctionBlockType.Load(typeof(CANMMTypePlugin), Root, out error);
             Assert.Null(error);
