@@ -43,8 +43,6 @@ namespace torneTec.HostCoreServer
         public IPluginBlockStructureElement GetSubElement(string name) { return SubElements.FirstOrDefault(e => e.Name == name); }
 
         protected static void Set(WorkingNode node, string name, object value) { node.Add(new ConsistentValue(name, string.Empty, value)); }
-
-        protected static T Get<T>(WorkingNode node, string name) { var v = node.GetValue(name); return v == null || v.Value == null ? default(T) : (T)v.Value; }
     }
 
     public class Link : ILink

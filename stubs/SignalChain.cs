@@ -355,6 +355,8 @@ namespace torneTec.HostCoreServer.SignalChainGenerator
             foreach (var code in placed) sim.CodeSections.ByName(code.Key).InsertCodeByLevel(code.Value, ECodeTopLevelClaims.Legacy, 0);
             var sb = new StringBuilder();
             foreach (var module in CCodeGenerator.CodeModules.All) sb.Append(module.Render());
+            foreach (var description in VariableDescriptions) sb.AppendLine("// variable " + description);
+            foreach (var data in EventDescriptions) sb.AppendLine("// event " + data.EventIdentifier + " in " + data.TaskName + " -> " + data.Variable);
             sb.AppendLine("// ---- make input");
             foreach (var file in Make.Files) sb.AppendLine("file " + file);
             foreach (var lib in Make.Libraries) sb.AppendLine("library " + lib);
