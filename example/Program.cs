@@ -71,7 +71,8 @@ namespace CANMM.Example
         private static int Migrate(FunctionBlockType type, string blockFile, int funcLibVersion)
         {
             var serializer = new XmlSerializer();
-            var node = serializer.Read(File.OpenText(blockFile));
+            ICoreSerializeNode node;
+            using (var reader = File.OpenText(blockFile)) node = serializer.Read(reader);
             type.Migrate(funcLibVersion, node);
             serializer.Write(Console.Out, node);
             Console.WriteLine();

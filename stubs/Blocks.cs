@@ -123,7 +123,8 @@ namespace torneTec.HostCoreServer
             if (PortsNode.GetNode(name) != null) return (IPluginFunctionSignal)GetFunctionPort(name);
             var node = new WorkingNode(name);
             Set(node, "Kind", "Signal"); Set(node, "Direction", direction.ToString()); Set(node, "DataType", dataType);
-            Set(node, "RangeMin", rangeMin); Set(node, "RangeMax", rangeMax); Set(node, "SortingIndex", sortIndex);
+            Set(node, "RangeMin", rangeMin); Set(node, "RangeMax", rangeMax); Set(node, "MinDefault", minDefault); Set(node, "MaxDefault", maxDefault);
+            Set(node, "SortingIndex", sortIndex);
             PortsNode.Add(node);
             return (IPluginFunctionSignal)GetFunctionPort(name);
         }

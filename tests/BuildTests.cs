@@ -40,7 +40,7 @@ namespace CANMM.Tests
                 Assert.Contains("DsCanCh_setTransceiver(CANMM_channel_CAN_MultiMessage_Network__1, DSCAN_CH_TRANSCEIVER_CAN_ISO11898_2);", code);
                 Assert.Contains("DsCanCh_apply(CANMM_channel_CAN_MultiMessage_Network__1);", code);
                 Assert.Contains("library dscandrv\nlibrary dsj1939drv", code);
-                Assert.Contains("ISO11898_2_CAN.c", code);
+                Assert.Contains("ISO11898_2_CAN.cpp", code);
                 Assert.Contains("No hardware resources", status.Single().Message);
             }
         }

@@ -55,6 +55,21 @@ namespace CANMM.Tests
         }
 
         [Fact]
+        public void FeedThroughOffUnderISO11898_3KeepsTheISO11898_3Description()
+        {
+            using (var host = new TestHost())
+            {
+                var block = host.NewBlock();
+                host.Type.Edit(block, "ChannelType", "Bus");
+                host.Type.Edit(block, "FeedThroughMode", "true");
+                host.Type.Edit(block, "TransceiverType", "ISO11898_3");
+                host.Type.Edit(block, "FeedThroughMode", "false");
+                IList<ICoreMessageContainer> status;
+                Assert.Contains("typedef struct pb_ISO11898_3_CANStruct", host.Root.Build(host.Folder(), host.Type.FcnBlocks, out status));
+            }
+        }
+
+        [Fact]
         public void APiggybackTransceiverAppliesTheFirstConfigurationAndTheChosenOne()
         {
             using (var host = new TestHost())
@@ -70,7 +85,8 @@ namespace CANMM.Tests
                 string first = (string)TestHost.Parameter(block, "PiggyBackConfiguration");
                 string other = first == "PiggyA" ? "PiggyB" : "PiggyA";
                 Assert.Equal(first == "PiggyA" ? "Slew_Rate" : "Edge_Rate", block.ConfigRootNode.GetNode(DataModelStrings.PluginSection + "\\AdditionalParameters").Names.First());
-                Assert.NotNull(block.GetSubElement("Wakeup"));
+                var wakeupRequest = (PluginFunctionSignal)((IPluginFunction)block.GetSubElement("Wakeup")).GetFunctionPort("WakeupRequest");
+                Assert.Equal(1.0, wakeupRequest.Node.GetValue("MaxDefault").Value);
                 Assert.Equal("PIGGYBACK", Unit(block));
                 Assert.Equal("Bus", block.HwRequirements.AbstractRequirementTree.DeepAtoms.Single().Type);
 

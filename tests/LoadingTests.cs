@@ -16,7 +16,8 @@ namespace CANMM.Tests
             {
                 string good = File.ReadAllText(TestHost.DataFile("PiggyA.xml"));
                 string folder = host.PiggybackFolder(new KeyValuePair<string, string>("GoodOne.xml", good), new KeyValuePair<string, string>("GoodTwo.xml", good),
-                    new KeyValuePair<string, string>("Broken.xml", "<BusPiggybackConfiguration><unclosed></BusPiggybackConfiguration>"));
+                    new KeyValuePair<string, string>("Broken.xml", "<BusPiggybackConfiguration><unclosed></BusPiggybackConfiguration>"),
+                    new KeyValuePair<string, string>("Invalid.xml", good.Replace("<CModule>", "<Unknown/><CModule>")));
                 torneTec.Common.MessageHandler.MessageLog.Clear();
                 host.Load(folder);
                 var plugin = host.Plugin;
@@ -26,7 +27,7 @@ namespace CANMM.Tests
                 Assert.Equal("1.1.1", plugin.TypeId.pluginVersion);
                 Assert.Equal(new[] { "ISO11898_2_CAN", "ISO11898_2_CAN_FT", "ISO11898_3_CAN" }, plugin.OnBoardTransceiverConfigurationFilenames.Select(Path.GetFileNameWithoutExtension).OrderBy(n => n));
                 Assert.Equal(new[] { "GoodOne", "GoodTwo" }, plugin.PiggybackConfigurationFilenames.Select(Path.GetFileNameWithoutExtension).OrderBy(n => n));
-                Assert.Equal(new[] { "XML_FILE_NOT_VALID", "TRANSCEIVER_DESCRIPTION_NOT_VALID" }, host.Messages);
+                Assert.Equal(new[] { "TRANSCEIVER_DESCRIPTION_NOT_VALID", "TRANSCEIVER_DESCRIPTION_NOT_VALID", "XML_FILE_NOT_VALID" }, host.Messages.OrderBy(m => m));
             }
         }
 
@@ -61,7 +62,7 @@ namespace CANMM.Tests
             Assert.Equal(SysConf.PortState.Normal, SysConfTypeConverter.Convert(PortStatus.InSim));
             Assert.Equal(SignalFlowDirection.LowPowerInput, SysConfTypeConverter.Convert(SysConf.PortDirection.LowPowerInput));
             Assert.Equal(BlockStatus.Physical, SysConfTypeConverter.Convert(SysConf.BlockState.Configured));
-            Assert.Equal(SysConf.BlockState.Virtual, SysConfTypeConverter.Convert(BlockStatus.Physical));
+            Assert.Equal(SysConf.BlockState.Configured, SysConfTypeConverter.Convert(BlockStatus.Physical));
         }
     }
 }

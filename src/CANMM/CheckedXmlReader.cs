@@ -39,11 +39,13 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
 		{
 			try
 			{
-				System.Xml.XmlReader reader = System.Xml.XmlReader.Create(xmlFile, Settings);
-				m_ErrorsOccured = null;
-				while (reader.Read())
+				using (System.Xml.XmlReader reader = System.Xml.XmlReader.Create(xmlFile, Settings))
 				{
-					// Validate the whole XML file
+					m_ErrorsOccured = null;
+					while (reader.Read())
+					{
+						// Validate the whole XML file
+					}
 				}
 				if (m_ErrorsOccured == null)
 				{
@@ -67,9 +69,13 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
 				return false;
 			}
 		}
-		private static void ValidationCallBack(object sender, System.Xml.Schema.ValidationEventArgs e)
+		private void ValidationCallBack(object sender, System.Xml.Schema.ValidationEventArgs e)
 		{
 			XmlSeverityType severity = e.Severity;
+			if (severity == XmlSeverityType.Error && m_ErrorsOccured == null)
+			{
+				m_ErrorsOccured = MessageSender.CreateContext(new XML_FILE_NOT_VALID(e.Message));
+			}
 		}
 	}
 }

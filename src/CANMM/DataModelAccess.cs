@@ -45,7 +45,7 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
 			IConsistentValue consistentValue = node.GetValue(valueName);
 			var consistentValueInternal = (IConsistentValueInternal)consistentValue;
 
-			if (value.GetType().IsEnum)
+			if (value != null && value.GetType().IsEnum)
 			{
 				consistentValueInternal.SetValue(value.ToString());
 			}
@@ -91,7 +91,7 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
 		public static IConsistentValue AddValue(IConsistentNode node, string name, object value)
 		{
 			if (node == null) throw new ArgumentNullException("node");
-			Type type = value.GetType();
+			Type type = value == null ? typeof(object) : value.GetType();
 
 			IConsistentValue consistentValue;
 

@@ -36,8 +36,10 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
 				throw new FileNotFoundException("", xmlFile);
 			IXmlSerializer ser = AssemblyLoader.CreateObject<IXmlSerializer>(
 				"torneTec.HostCoreServer.Serialization.XmlSerializer", new object[0]);
-			TextReader reader = File.OpenText(absFilename);
-			return ser.Read(reader);
+			using (TextReader reader = File.OpenText(absFilename))
+			{
+				return ser.Read(reader);
+			}
 		}
 	}
 }

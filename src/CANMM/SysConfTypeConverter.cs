@@ -75,7 +75,7 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
 			{
 				case BlockStatus.Comment: return SysConf.BlockState.Comment;
 				case BlockStatus.Virtual: return SysConf.BlockState.Virtual;
-				default: return SysConf.BlockState.Virtual;
+				default: return SysConf.BlockState.Configured;
 			}
 		}
 	}

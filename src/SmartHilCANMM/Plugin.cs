@@ -101,7 +101,7 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
                 MessageSender.Submit(new Messages.DESCRIPTION_DIRECTORY_NOT_FOUND(strPath));
             }
 
-            this.m_DescriptionFileNamesOnBoardTransceivers = this.ExtractFilenames(this.DescriptionFilePathOnBoard, "*.xml");
+            this.m_DescriptionFileNamesOnBoardTransceivers = this.DescriptionFilePathOnBoard == null ? new List<string>() : this.ExtractFilenames(this.DescriptionFilePathOnBoard, "*.xml");
         }
 
         /// <summary>
@@ -831,7 +831,10 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
             }
 
             this.signalChainRegisteredCount--;
-            this.signalChainGenerator.UnregisterBuildParticipant(this);
+            if (this.signalChainRegisteredCount < 1)
+            {
+                this.signalChainGenerator.UnregisterBuildParticipant(this);
+            }
         }
 
         /// <summary>

@@ -853,7 +853,7 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
             sb.Append(CodeBuilder.GenerateFcnCall("", "DsCanBoard_create", new string[2] { "&" + canMM_board, m_BlocksetHwAddressVariableName }));
             sb.Append(CodeBuilder.GenerateFcnCall("", "DsCanCh_create", new string[3] { "&" + canMM_channel, canMM_board, m_BlocksetHwAddressVariableName }));
             sb.Append(CodeBuilder.GenerateFcnCall("", "DsCanCh_setDescriptor", new string[2] { canMM_channel, "\"" + StaticHelper.MakeCConform(busChannelName) + "\"" }));
-            sb.Append(CodeBuilder.GenerateFcnCall("", "DsCanCh_setBaudRate", new string[2] { canMM_channel, (Convert.ToDouble(busBaudRate) * 1000).ToString() }));
+            sb.Append(CodeBuilder.GenerateFcnCall("", "DsCanCh_setBaudRate", new string[2] { canMM_channel, (Convert.ToDouble(busBaudRate) * 1000).ToString(System.Globalization.CultureInfo.InvariantCulture) }));
             sb.Append(CodeBuilder.GenerateFcnCall("", "DsCanCh_setTermination", new string[2] { canMM_channel, busTerminationSwitch }));
             sb.Append(CodeBuilder.GenerateFcnCall("", "DsCanCh_setReceiveMode", new string[2] { canMM_channel, "DSCAN_CH_RECEIVE_MODE_NORMAL" }));
             sb.Append(CodeBuilder.GenerateFcnCall("", "DsCanCh_setTransceiver", new string[2] { canMM_channel, "DSCAN_CH_TRANSCEIVER_CAN_" + busType }));
@@ -1218,7 +1218,7 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
         #region Make Config
         public void ProvideMakePhaseData(ISignalChainGenerator signalChainGenerator)
         {
-            signalChainGenerator.ProvideMakePhaseData(m_UserCodePath, m_UserCodePath, m_UserCodeModule + ".c");
+            signalChainGenerator.ProvideMakePhaseData(m_UserCodePath, m_UserCodePath, m_UserCodeModule + ".cpp");
             IMakeInput makeInput = signalChainGenerator.MakeInput;
             foreach (ObjectModuleLib lib in m_SharedObjectLibs)
             {

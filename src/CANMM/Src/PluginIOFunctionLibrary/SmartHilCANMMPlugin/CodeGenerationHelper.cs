@@ -9,8 +9,8 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin {
         // private
         private static readonly Object CriticalSection = new Object();
         private static volatile CodeGenerationHelper m_Instance = null;
-        private static Dictionary<string, int> m_RegisterCount;
-        private static Dictionary<string, string> m_RegisteredTypes;
+        private static Dictionary<string, int> m_RegisterCount = new Dictionary<string, int>();
+        private static Dictionary<string, string> m_RegisteredTypes = new Dictionary<string, string>();
 
         public static CodeGenerationHelper Instance {
             get {
@@ -20,8 +20,6 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin {
                         Monitor.Enter(CriticalSection, ref lockTaken);
                         if (m_Instance == null) {
                             m_Instance = new CodeGenerationHelper();
-                            m_RegisterCount = new Dictionary<string, int>();
-                            m_RegisteredTypes = new Dictionary<string, string>();
                         }
                     }
                     finally {

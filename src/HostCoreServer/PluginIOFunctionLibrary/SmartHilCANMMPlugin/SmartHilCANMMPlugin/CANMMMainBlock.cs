@@ -194,7 +194,11 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
                 }
 
                 string transceiverKey;
-                if ((bool)workingConfigParameter.Value)
+                if (transceiverType == PluginStrings.TransceiverTypes.ISO11898_3)
+                {
+                    transceiverKey = m_CurrentOnBoardTransceiverTypes["ISO11898_3_CAN"];
+                }
+                else if ((bool)workingConfigParameter.Value)
                 {
                     transceiverKey = m_CurrentOnBoardTransceiverTypes["ISO11898_2_CAN_FT"];
                 }

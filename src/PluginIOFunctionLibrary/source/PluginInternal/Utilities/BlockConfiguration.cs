@@ -188,7 +188,7 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
         {
             get
             {
-                return ((IPluginBlockStructureElement)this.m_functionBlock).GetConfigParameterValue(DataModelStrings.PluginSection + "\\BaudRate") as string;
+                return ((IPluginBlockStructureElement)this.m_functionBlock).GetConfigParameterValue(DataModelStrings.PluginSection + "\\BaudRate")?.ToString();
             }
             set
             {

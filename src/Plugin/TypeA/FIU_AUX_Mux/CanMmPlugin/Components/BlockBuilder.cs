@@ -181,7 +181,7 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
 			string comment = "";
 			double rangeMax = SerializeAccess.ReadDoubleFromNode(portNode, "RangeMax", false);
 			double rangeMin = SerializeAccess.ReadDoubleFromNode(portNode, "RangeMin", false);
-         double maxDefault = rangeMin;
+         double maxDefault = rangeMax;
          double minDefault = rangeMin;
 			SignalFlowDirection flowDir = ExtractDirectionFromNode(portNode);
 			SignalFlowDirection direction = ConvertDir(flowDir, true);

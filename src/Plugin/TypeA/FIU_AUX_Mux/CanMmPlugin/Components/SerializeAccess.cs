@@ -251,11 +251,12 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
 			string fullPath = AssemblyLoader.GetFullPathForFilename(xmlfile);
 
 			IXmlSerializer xmlSerializer = AssemblyLoader.CreateObject<IXmlSerializer>("torneTec.HostCoreServer.Serialization.XmlSerializer", new object[0]);
-			StreamReader streamReader = File.OpenText(fullPath);
+			using (StreamReader streamReader = File.OpenText(fullPath))
+			{
+				ICoreSerializeNode rootNode = xmlSerializer.Read(streamReader);
 
-			ICoreSerializeNode rootNode = xmlSerializer.Read(streamReader);
-
-			return rootNode;
+				return rootNode;
+			}
 		}
 	}
 }
