@@ -90,7 +90,8 @@ namespace torneTec.HostCoreServer
 
         public static IList<ModelBlock> Read(string modelFile)
         {
-            var root = new XmlSerializer().Read(File.OpenText(modelFile));
+            ICoreSerializeNode root;
+            using (var reader = File.OpenText(modelFile)) root = new XmlSerializer().Read(reader);
             return root.Nodes.Where(n => n.Name == "Block").Select(n => new ModelBlock(n)).ToList();
         }
 
