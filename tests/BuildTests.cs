@@ -12,7 +12,7 @@ namespace CANMM.Tests
             return host.Root.Build(directory, host.Type.FcnBlocks, out status);
         }
 
-        private static string Build(TestHost host) { IList<ICoreMessageContainer> status; return Build(host, host.Folder(), out status); }
+        internal static string Build(TestHost host) { IList<ICoreMessageContainer> status; return Build(host, host.Folder(), out status); }
 
         [Fact]
         public void ANewBlockBuildsItsChannelForSimulatedHardware()

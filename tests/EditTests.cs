@@ -64,8 +64,7 @@ namespace CANMM.Tests
                 host.Type.Edit(block, "FeedThroughMode", "true");
                 host.Type.Edit(block, "TransceiverType", "ISO11898_3");
                 host.Type.Edit(block, "FeedThroughMode", "false");
-                IList<ICoreMessageContainer> status;
-                Assert.Contains("typedef struct pb_ISO11898_3_CANStruct", host.Root.Build(host.Folder(), host.Type.FcnBlocks, out status));
+                Assert.Contains("typedef struct pb_ISO11898_3_CANStruct", BuildTests.Build(host));
             }
         }
 
