@@ -27,7 +27,7 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
     /// <summary>
     /// The CANMM main block  
     /// </summary>
-    private CANMMMainBlock Turnout;
+    private CANMMMainBlock mainBlock;
 
     /// <summary>
     /// Returns the CANMM main block
@@ -36,7 +36,7 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
     {
       get
       {
-        return this.Turnout;
+        return this.mainBlock;
       }
     }
 
@@ -93,14 +93,12 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
     {
       this.parentBlock = parentBlock;
 
-      object AppInfo = parentBlock.Parent.Plugin;
-
       /* increment typePlugins build run counter. */
-      this.typePlugin = AppInfo as CANMMTypePlugin;
+      this.typePlugin = parentBlock.Parent.Plugin as CANMMTypePlugin;
       this.typePlugin.RegisterForBuildProcess();
 
       /* create  Container */
-      this.Turnout = CANMMTypePlugin.TransmitCANMMBlock(parentBlock);
+      this.mainBlock = CANMMTypePlugin.TransmitCANMMBlock(parentBlock);
 
       /* signal chain generator initialization */
       mSignalChainGenerator = SignalChainGeneratorAccess.RegisterBuildParticipant(parentBlock.Parent.FuncLibRoot.ApplicationID, this);
@@ -124,7 +122,7 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
       AtomicResourceRequirement ch = new AtomicResourceRequirement("CANChannel");
       ch.AddProperty(PropertyKeys.Functionality, functionality);
       RequiredProperty reqChannelType = new RequiredProperty(PropertyKeys.ChannelType, channelType, RequiredProperty.EqualsOrContains);
-      reqChannelType.Unit = Turnout.BlockConfiguration.TransceiverType.ToString();
+      reqChannelType.Unit = mainBlock.BlockConfiguration.TransceiverType.ToString();
       if (!reqChannelType.Unit.EndsWith("_FT"))
       {
         Boolean IsFT = false;
@@ -234,7 +232,7 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
         }
         this.mSignalChainGenerator = null;
         this.parentBlock = null;
-        this.Turnout = null;
+        this.mainBlock = null;
         this.typePlugin = null;
       }
       disposed = true;
@@ -267,7 +265,7 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
         return;
       }
 
-      this.Turnout.CustomTransceiver.AddIOCode(mSignalChainGenerator);
+      this.mainBlock.CustomTransceiver.AddIOCode(mSignalChainGenerator);
     }
 
     #endregion
@@ -328,7 +326,7 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
         if (m_ValidIOAccess)
         {
           parentBlock.RegisterAsTARelevant();
-          this.Turnout.CustomTransceiver.InitializeGlobal();
+          this.mainBlock.CustomTransceiver.InitializeGlobal();
         }
 
         SetSignalPortsHwState(hardwareStateIsSimulation);
@@ -371,14 +369,14 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
       }
 
       /* createModelAddressName */
-      String GChanAddressType = Turnout.BlockConfiguration.GChanAddressType;
-      String GChanAddressInfix = Turnout.BlockConfiguration.GChanAddressInfix;
+      String GChanAddressType = mainBlock.BlockConfiguration.GChanAddressType;
+      String GChanAddressInfix = mainBlock.BlockConfiguration.GChanAddressInfix;
       String GChanAddressTypeName = GChanAddressType;
       if ("" == GChanAddressInfix)
       {
-        GChanAddressInfix = StaticHelper.MakeCConform(Turnout.FunctionBlock.Name);
+        GChanAddressInfix = StaticHelper.MakeCConform(mainBlock.FunctionBlock.Name);
       }
-      String GChanAddressName = Turnout.BlockConfiguration.GChanAddressPrefix + GChanAddressInfix + Turnout.BlockConfiguration.GChanAddressPostfix;
+      String GChanAddressName = mainBlock.BlockConfiguration.GChanAddressPrefix + GChanAddressInfix + mainBlock.BlockConfiguration.GChanAddressPostfix;
 
       /* Code Generation for IOCode.c */
       ICodeModule targetIOCode = buildBypass.IOCodeModule;
@@ -387,25 +385,25 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
       userSectionInIOCode.InsertCodeByLevel(GChanAddressTypeName + " " + GChanAddressName + ";\n", ECodeTopLevelClaims.UserUserAndSimEngine, 0);
 
       bool configurationBlockItem = true;
-      if ((null != this.Turnout.ConfigurationPort) && (null != this.Turnout.ConfigurationPort.MainBlock))
-        if (this.Turnout.ConfigurationPort.MainBlock.BlockState != BlockState.Configured)
+      if ((null != this.mainBlock.ConfigurationPort) && (null != this.mainBlock.ConfigurationPort.MainBlock))
+        if (this.mainBlock.ConfigurationPort.MainBlock.BlockState != BlockState.Configured)
         {
           configurationBlockItem = false;
         }
 
-      if ((this.Turnout.BlockConfiguration.GChanAddressInfix == "") || (configurationBlockItem == false))
+      if ((this.mainBlock.BlockConfiguration.GChanAddressInfix == "") || (configurationBlockItem == false))
       {
         targetIOCode = buildBypass.SimEngineModule;
         userSectionInIOCode = targetIOCode.CodeSections.ItemByIndex(ECodeSectionIndexes.OutputOfDCPCode);
         userSectionInIOCode.InsertCodeByLevel("\n/* " + BuildParticipantName + " */\n", ECodeTopLevelClaims.UserUserAndSimEngine, 0);
-        userSectionInIOCode.InsertCodeByLevel("DsTIocnetChannelAddress " + StaticHelper.MakeCConform(Turnout.FunctionBlock.Name) + "Simulated = DS_IO_NONE;\n", ECodeTopLevelClaims.UserUserAndSimEngine, 0);
-        userSectionInIOCode.InsertCodeByLevel("DsTIocnetChannelAddress* " + GChanAddressName + " = &(" + StaticHelper.MakeCConform(Turnout.FunctionBlock.Name) + "Simulated);\n", ECodeTopLevelClaims.UserUserAndSimEngine, 0);
+        userSectionInIOCode.InsertCodeByLevel("DsTIocnetChannelAddress " + StaticHelper.MakeCConform(mainBlock.FunctionBlock.Name) + "Simulated = DS_IO_NONE;\n", ECodeTopLevelClaims.UserUserAndSimEngine, 0);
+        userSectionInIOCode.InsertCodeByLevel("DsTIocnetChannelAddress* " + GChanAddressName + " = &(" + StaticHelper.MakeCConform(mainBlock.FunctionBlock.Name) + "Simulated);\n", ECodeTopLevelClaims.UserUserAndSimEngine, 0);
         userSectionInIOCode.InsertCodeByLevel("DsTCanBoard " + this.CANMMBlock.CustomTransceiver.CANMM_board + ";\n", ECodeTopLevelClaims.UserUserAndSimEngine, 0);
         userSectionInIOCode.InsertCodeByLevel("DsTCanCh " + this.CANMMBlock.CustomTransceiver.CANMM_channel + ";\n", ECodeTopLevelClaims.UserUserAndSimEngine, 0);
       }
       
       /* Call protocol specific method to geenrate the code */
-      Turnout.CustomTransceiver.CreateCodeGenModel(mSignalChainGenerator, GChanAddressName);
+      mainBlock.CustomTransceiver.CreateCodeGenModel(mSignalChainGenerator, GChanAddressName);
     }
 
     /// <summary>
@@ -448,7 +446,7 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
 
       /* Calls the method with the same name with appropriate parameters in the Transceiver (in this case: CANTransceiver). 
        */
-      Turnout.CustomTransceiver.ProvideMakePhaseData(this.mSignalChainGenerator);
+      mainBlock.CustomTransceiver.ProvideMakePhaseData(this.mSignalChainGenerator);
 
     }
 
