@@ -26,11 +26,11 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
         {
             get
             {
-                return ((IPluginBlockStructureElement)this.m_functionBlock).GetConfigParameterValue(DataModelStrings.PluginSection + "\\GChanAddressPrefix") as string;
+                return this.m_functionBlock.GetConfigParameterValue(DataModelStrings.PluginSection + "\\GChanAddressPrefix") as string;
             }
             set
             {
-                ((IPluginBlockStructureElement)this.m_functionBlock).AddOrSetConfigParameter("GChanAddressPrefix", value).ReadOnly = true;
+                this.m_functionBlock.AddOrSetConfigParameter("GChanAddressPrefix", value).ReadOnly = true;
             }
         }
 
@@ -38,12 +38,12 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
         {
             get
             {
-                return ((IPluginBlockStructureElement)this.m_functionBlock).GetConfigParameterValue(DataModelStrings.PluginSection + "\\GChanAddressMiddle") 
+                return this.m_functionBlock.GetConfigParameterValue(DataModelStrings.PluginSection + "\\GChanAddressMiddle") 
                     as string;
             }
             set
             {
-                ((IPluginBlockStructureElement)this.m_functionBlock).AddOrSetConfigParameter("GChanAddressMiddle", value).ReadOnly = true;
+                this.m_functionBlock.AddOrSetConfigParameter("GChanAddressMiddle", value).ReadOnly = true;
             }
         }
 
@@ -51,12 +51,12 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
         {
             get
             {
-                return ((IPluginBlockStructureElement)this.m_functionBlock).GetConfigParameterValue(DataModelStrings.PluginSection + "\\GchanAddressPostfix") 
+                return this.m_functionBlock.GetConfigParameterValue(DataModelStrings.PluginSection + "\\GchanAddressPostfix") 
                     as string;
             }
             set
             {
-                ((IPluginBlockStructureElement)this.m_functionBlock).AddOrSetConfigParameter("GchanAddressPostfix", value).ReadOnly = true;
+                this.m_functionBlock.AddOrSetConfigParameter("GchanAddressPostfix", value).ReadOnly = true;
             }
         }
 
@@ -64,12 +64,12 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
         {
             get
             {
-                return ((IPluginBlockStructureElement)this.m_functionBlock).GetConfigParameterValue(DataModelStrings.PluginSection + "\\GChanAddressType")
+                return this.m_functionBlock.GetConfigParameterValue(DataModelStrings.PluginSection + "\\GChanAddressType")
                     as string;
             }
             set
             {
-                ((IPluginBlockStructureElement)this.m_functionBlock).AddOrSetConfigParameter("GChanAddressType", value).ReadOnly = true;
+                this.m_functionBlock.AddOrSetConfigParameter("GChanAddressType", value).ReadOnly = true;
             }
         }
 
@@ -77,12 +77,12 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
         {
             get
             {
-                return ((IPluginBlockStructureElement)this.m_functionBlock).GetConfigParameterValue(DataModelStrings.PluginSection + "\\ChannelType")
+                return this.m_functionBlock.GetConfigParameterValue(DataModelStrings.PluginSection + "\\ChannelType")
                     as string;
             }
             set
             {
-                ((IPluginBlockStructureElement)this.m_functionBlock).AddOrSetConfigParameter("ChannelType", value).ReadOnly = false;
+                this.m_functionBlock.AddOrSetConfigParameter("ChannelType", value).ReadOnly = false;
             }
         }
 
@@ -90,12 +90,12 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
         {
             get
             {
-                return ((IPluginBlockStructureElement)this.m_functionBlock).GetConfigParameterValue(DataModelStrings.PluginSection + "\\ChannelName")
+                return this.m_functionBlock.GetConfigParameterValue(DataModelStrings.PluginSection + "\\ChannelName")
                     as string;
             }
             set
             {
-                ((IPluginBlockStructureElement)this.m_functionBlock).AddOrSetConfigParameter("ChannelName", value);
+                this.m_functionBlock.AddOrSetConfigParameter("ChannelName", value);
             }
         }
 
@@ -103,12 +103,12 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
         {
             get
             {
-                string TransceiverType = ((IPluginBlockStructureElement)this.m_functionBlock).GetConfigParameterValue(DataModelStrings.PluginSection + "\\TransceiverType") as string;
+                string TransceiverType = this.m_functionBlock.GetConfigParameterValue(DataModelStrings.PluginSection + "\\TransceiverType") as string;
                 return EnumOperator.CreateEnumValue<PluginStrings.TransceiverTypes>(TransceiverType);
             }
             set
             {
-                ((IPluginBlockStructureElement)this.m_functionBlock).AddOrSetConfigParameter("TransceiverType", value);
+                this.m_functionBlock.AddOrSetConfigParameter("TransceiverType", value);
             }
         }
 
@@ -116,11 +116,11 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
         {
             get
             {
-                return ((IPluginBlockStructureElement)this.m_functionBlock).GetConfigParameter(DataModelStrings.PluginSection + "\\ChannelType").ReadOnly;
+                return this.m_functionBlock.GetConfigParameter(DataModelStrings.PluginSection + "\\ChannelType").ReadOnly;
             }
             set
             {
-                ((IPluginBlockStructureElement)this.m_functionBlock).GetConfigParameter(DataModelStrings.PluginSection + "\\ChannelType").ReadOnly = value;
+                this.m_functionBlock.GetConfigParameter(DataModelStrings.PluginSection + "\\ChannelType").ReadOnly = value;
             }
         }
 
@@ -128,11 +128,11 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
         {
             get
             {
-                return ((IPluginBlockStructureElement)this.m_functionBlock).GetConfigParameter(DataModelStrings.PluginSection + "\\TransceiverType").ReadOnly;
+                return this.m_functionBlock.GetConfigParameter(DataModelStrings.PluginSection + "\\TransceiverType").ReadOnly;
             }
             set
             {
-                ((IPluginBlockStructureElement)this.m_functionBlock).GetConfigParameter(DataModelStrings.PluginSection + "\\TransceiverType").ReadOnly = value;
+                this.m_functionBlock.GetConfigParameter(DataModelStrings.PluginSection + "\\TransceiverType").ReadOnly = value;
             }
         }
 
@@ -140,11 +140,11 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
         {
             get
             {
-                return ((IPluginBlockStructureElement)this.m_functionBlock).GetConfigParameter(DataModelStrings.PluginSection + "\\ChannelName").ReadOnly;
+                return this.m_functionBlock.GetConfigParameter(DataModelStrings.PluginSection + "\\ChannelName").ReadOnly;
             }
             set
             {
-                ((IPluginBlockStructureElement)this.m_functionBlock).GetConfigParameter(DataModelStrings.PluginSection + "\\ChannelName").ReadOnly = value;
+                this.m_functionBlock.GetConfigParameter(DataModelStrings.PluginSection + "\\ChannelName").ReadOnly = value;
             }
         }
 
@@ -152,11 +152,11 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
         {
             get
             {
-                return ((IPluginBlockStructureElement)this.m_functionBlock).GetConfigParameter(DataModelStrings.PluginSection + "\\Termination").ReadOnly;
+                return this.m_functionBlock.GetConfigParameter(DataModelStrings.PluginSection + "\\Termination").ReadOnly;
             }
             set
             {
-                ((IPluginBlockStructureElement)this.m_functionBlock).GetConfigParameter(DataModelStrings.PluginSection + "\\Termination").ReadOnly = value;
+                this.m_functionBlock.GetConfigParameter(DataModelStrings.PluginSection + "\\Termination").ReadOnly = value;
             }
         }
 
@@ -164,11 +164,11 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
         {
             get
             {
-                return ((IPluginBlockStructureElement)this.m_functionBlock).GetConfigParameter(DataModelStrings.PluginSection + "\\BaudRate").ReadOnly;
+                return this.m_functionBlock.GetConfigParameter(DataModelStrings.PluginSection + "\\BaudRate").ReadOnly;
             }
             set
             {
-                ((IPluginBlockStructureElement)this.m_functionBlock).GetConfigParameter(DataModelStrings.PluginSection + "\\BaudRate").ReadOnly = value;
+                this.m_functionBlock.GetConfigParameter(DataModelStrings.PluginSection + "\\BaudRate").ReadOnly = value;
             }
         }
 
@@ -176,11 +176,11 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
         {
             get
             {
-                return ((IPluginBlockStructureElement)this.m_functionBlock).GetConfigParameter(DataModelStrings.PluginSection + "\\TransceiverType").Enabled;
+                return this.m_functionBlock.GetConfigParameter(DataModelStrings.PluginSection + "\\TransceiverType").Enabled;
             }
             set
             {
-                ((IPluginBlockStructureElement)this.m_functionBlock).GetConfigParameter(DataModelStrings.PluginSection + "\\TransceiverType").Enabled = value;
+                this.m_functionBlock.GetConfigParameter(DataModelStrings.PluginSection + "\\TransceiverType").Enabled = value;
             }
         }
 
@@ -188,12 +188,12 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
         {
             get
             {
-                return ((IPluginBlockStructureElement)this.m_functionBlock).GetConfigParameterValue(DataModelStrings.PluginSection + "\\BaudRate")?.ToString();
+                return this.m_functionBlock.GetConfigParameterValue(DataModelStrings.PluginSection + "\\BaudRate")?.ToString();
             }
             set
             {
                 IConsistentValue valueNode =
-                  ((IPluginBlockStructureElement)this.m_functionBlock).AddOrSetConfigParameter("BaudRate", System.Convert.ToDouble(value));
+                  this.m_functionBlock.AddOrSetConfigParameter("BaudRate", System.Convert.ToDouble(value));
                 valueNode.Unit = PluginStrings.SettingValues.BaudRateUnit;
             }
         }
@@ -202,11 +202,11 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
         {
             get
             {
-                return ((IPluginBlockStructureElement)this.m_functionBlock).GetConfigParameterValue(DataModelStrings.PluginSection + "\\Termination") as string;
+                return this.m_functionBlock.GetConfigParameterValue(DataModelStrings.PluginSection + "\\Termination") as string;
             }
             set
             {
-                ((IPluginBlockStructureElement)this.m_functionBlock).AddOrSetConfigParameter("Termination", value);
+                this.m_functionBlock.AddOrSetConfigParameter("Termination", value);
             }
         }
 
@@ -214,11 +214,11 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
         {
             get
             {
-                return (bool)((IPluginBlockStructureElement)this.m_functionBlock).GetConfigParameterValue(DataModelStrings.PluginSection + "\\FeedThroughMode");
+                return (bool)this.m_functionBlock.GetConfigParameterValue(DataModelStrings.PluginSection + "\\FeedThroughMode");
             }
             set
             {
-                ((IPluginBlockStructureElement)this.m_functionBlock).AddOrSetConfigParameter("FeedThroughMode", value);
+                this.m_functionBlock.AddOrSetConfigParameter("FeedThroughMode", value);
             }
         }
 
@@ -226,11 +226,11 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
         {
             get
             {
-                return ((IPluginBlockStructureElement)this.m_functionBlock).GetConfigParameter(DataModelStrings.PluginSection + "\\FeedThroughMode").ReadOnly;
+                return this.m_functionBlock.GetConfigParameter(DataModelStrings.PluginSection + "\\FeedThroughMode").ReadOnly;
             }
             set
             {
-                ((IPluginBlockStructureElement)this.m_functionBlock).GetConfigParameter(DataModelStrings.PluginSection + "\\FeedThroughMode").ReadOnly = value;
+                this.m_functionBlock.GetConfigParameter(DataModelStrings.PluginSection + "\\FeedThroughMode").ReadOnly = value;
             }
         }
 
@@ -238,11 +238,11 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
         {
             get
             {
-                return ((IPluginBlockStructureElement)this.m_functionBlock).GetConfigParameter(DataModelStrings.PluginSection + "\\FeedThroughMode").Enabled;
+                return this.m_functionBlock.GetConfigParameter(DataModelStrings.PluginSection + "\\FeedThroughMode").Enabled;
             }
             set
             {
-                ((IPluginBlockStructureElement)this.m_functionBlock).GetConfigParameter(DataModelStrings.PluginSection + "\\FeedThroughMode").Enabled = value;
+                this.m_functionBlock.GetConfigParameter(DataModelStrings.PluginSection + "\\FeedThroughMode").Enabled = value;
             }
         }
 
@@ -250,11 +250,11 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
         {
             get
             {
-                return ((IPluginBlockStructureElement)this.m_functionBlock).GetConfigParameter(DataModelStrings.PluginSection + "\\PiggyBackConfiguration").Value as string;
+                return this.m_functionBlock.GetConfigParameter(DataModelStrings.PluginSection + "\\PiggyBackConfiguration").Value as string;
             }
             set
             {
-                ((IPluginBlockStructureElement)this.m_functionBlock).AddOrSetConfigParameter("PiggyBackConfiguration", value);
+                this.m_functionBlock.AddOrSetConfigParameter("PiggyBackConfiguration", value);
             }
         }
 
@@ -262,11 +262,11 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
         {
             get
             {
-                return ((IPluginBlockStructureElement)this.m_functionBlock).GetConfigParameter(DataModelStrings.PluginSection + "\\PiggyBackConfiguration").ReadOnly;
+                return this.m_functionBlock.GetConfigParameter(DataModelStrings.PluginSection + "\\PiggyBackConfiguration").ReadOnly;
             }
             set
             {
-                ((IPluginBlockStructureElement)this.m_functionBlock).GetConfigParameter(DataModelStrings.PluginSection + "\\PiggyBackConfiguration").ReadOnly = value;
+                this.m_functionBlock.GetConfigParameter(DataModelStrings.PluginSection + "\\PiggyBackConfiguration").ReadOnly = value;
             }
         }
 
@@ -274,18 +274,18 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
         {
             get
             {
-                return ((IPluginBlockStructureElement)this.m_functionBlock).GetConfigParameter(DataModelStrings.PluginSection + "\\PiggyBackConfiguration").Enabled;
+                return this.m_functionBlock.GetConfigParameter(DataModelStrings.PluginSection + "\\PiggyBackConfiguration").Enabled;
             }
             set
             {
                 IConsistentValue result;
-                if (((IPluginBlockStructureElement)m_functionBlock).RootNode.TryGetValue("ConfigParameters\\" + DataModelStrings.PluginSection + "\\PiggyBackConfiguration", out result))
+                if (m_functionBlock.RootNode.TryGetValue("ConfigParameters\\" + DataModelStrings.PluginSection + "\\PiggyBackConfiguration", out result))
                 {
-                    ((IPluginBlockStructureElement)m_functionBlock).GetConfigParameter(DataModelStrings.PluginSection + "\\PiggyBackConfiguration").Enabled = value;
+                    m_functionBlock.GetConfigParameter(DataModelStrings.PluginSection + "\\PiggyBackConfiguration").Enabled = value;
                 }
                 else
                 {
-                    ((IPluginBlockStructureElement)m_functionBlock).AddOrSetConfigParameter("PiggyBackConfiguration", "").Enabled = value;
+                    m_functionBlock.AddOrSetConfigParameter("PiggyBackConfiguration", "").Enabled = value;
                 }
             }
         }
@@ -301,30 +301,30 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
             this.BaudRate = "500";
             this.Termination = "Off";
             this.TransceiverType = PluginStrings.TransceiverTypes.ISO11898_2;
-            IConsistentValue valueBaudRate = ((IPluginBlockStructureElement)this.m_functionBlock).GetConfigParameter(DataModelStrings.PluginSection + "\\BaudRate");
+            IConsistentValue valueBaudRate = this.m_functionBlock.GetConfigParameter(DataModelStrings.PluginSection + "\\BaudRate");
             if (null != valueBaudRate)
             {
                 valueBaudRate.Range = new MinMaxRange<double>(40, 1000, true, true);
             }
             this.FeedThroughMode = false;
             this.FeedThroughModeReadOnly = true;
-            IConsistentValue valueTermination = ((IPluginBlockStructureElement)this.m_functionBlock).GetConfigParameter(DataModelStrings.PluginSection + "\\Termination");
+            IConsistentValue valueTermination = this.m_functionBlock.GetConfigParameter(DataModelStrings.PluginSection + "\\Termination");
             valueTermination.Range = new ItemRange<string>(new string[] { "On", "Off" });
-            IConsistentValue valueTransceiverType = ((IPluginBlockStructureElement)this.m_functionBlock).GetConfigParameter(DataModelStrings.PluginSection + "\\TransceiverType");
+            IConsistentValue valueTransceiverType = this.m_functionBlock.GetConfigParameter(DataModelStrings.PluginSection + "\\TransceiverType");
             valueTransceiverType.Range = new ItemRange<string>(new string[] { PluginStrings.TransceiverTypes.ISO11898_2.ToString(), PluginStrings.TransceiverTypes.ISO11898_3.ToString() });
-            IConsistentValue valueFeedThroughMode = ((IPluginBlockStructureElement)this.m_functionBlock).GetConfigParameter(DataModelStrings.PluginSection + "\\FeedThroughMode");
+            IConsistentValue valueFeedThroughMode = this.m_functionBlock.GetConfigParameter(DataModelStrings.PluginSection + "\\FeedThroughMode");
             valueFeedThroughMode.Range = new ItemRange<bool>(new bool[] { false });
         }
 
         private void SetChannelName()
         {
-            string channelName = ((IPluginBlockStructureElement)this.m_functionBlock).GetConfigParameterValue(DataModelStrings.PluginSection + "\\ChannelName") as string;
+            string channelName = this.m_functionBlock.GetConfigParameterValue(DataModelStrings.PluginSection + "\\ChannelName") as string;
             if (String.IsNullOrEmpty(channelName))
                 channelName = "CAN Channel {i}";
 
             try
             {
-                this.ChannelName = channelName.Replace("{i}", ((IPluginBlockStructureElement)this.m_functionBlock).Name.Split(new String[] { "#" }, StringSplitOptions.None)[1]);
+                this.ChannelName = channelName.Replace("{i}", this.m_functionBlock.Name.Split(new String[] { "#" }, StringSplitOptions.None)[1]);
             }
             catch
             {
@@ -340,8 +340,8 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
             this.GChanAddressPostfix = "ChannelAddress";
             this.SetChannelName();
             this.removeVariationNode();
-            IConsistentValue valueTermination = ((IPluginBlockStructureElement)this.m_functionBlock).GetConfigParameter(DataModelStrings.PluginSection + "\\Termination");
-            if (((IPluginBlockStructureElement)this.m_functionBlock).GetConfigParameter(DataModelStrings.PluginSection + "\\TransceiverType").Value.ToString() == PluginStrings.TransceiverTypes.ISO11898_3.ToString())
+            IConsistentValue valueTermination = this.m_functionBlock.GetConfigParameter(DataModelStrings.PluginSection + "\\Termination");
+            if (this.m_functionBlock.GetConfigParameter(DataModelStrings.PluginSection + "\\TransceiverType").Value.ToString() == PluginStrings.TransceiverTypes.ISO11898_3.ToString())
             {
                 valueTermination.Range = new ItemRange<string>(new string[] { "10 kOhm", "1,6 kOhm" });
             }
@@ -354,13 +354,13 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
         public void createVariationNodes(string nodeName, string name, string variationNum, string filename)
         {
             IConsistentNode root;
-            if (!((IPluginBlockStructureElement)this.m_functionBlock).ConfigRootNode.TryGetNode(DataModelStrings.PluginSection + "\\BlockVariations", out root))
+            if (!this.m_functionBlock.ConfigRootNode.TryGetNode(DataModelStrings.PluginSection + "\\BlockVariations", out root))
             {
                 root = StaticHelper.CreateSubNode(this.m_functionBlock, DataModelStrings.PluginSection, "BlockVariations");
             }
 
             IConsistentNode subNode;
-            if (!((IPluginBlockStructureElement)this.m_functionBlock).ConfigRootNode.TryGetNode(DataModelStrings.PluginSection + "\\BlockVariations\\" + nodeName, out subNode))
+            if (!this.m_functionBlock.ConfigRootNode.TryGetNode(DataModelStrings.PluginSection + "\\BlockVariations\\" + nodeName, out subNode))
             {
                 subNode = StaticHelper.CreateSubNode(this.m_functionBlock, root, DataModelStrings.PluginSection + "\\BlockVariations", nodeName);
                 subNode.Add(new ConsistentValue("Name", "", true, true, name, null));
@@ -372,9 +372,9 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
         public void removeVariationNode()
         {
             IConsistentNode root;
-            if (((IPluginBlockStructureElement)this.m_functionBlock).ConfigRootNode.TryGetNode(DataModelStrings.PluginSection + "\\BlockVariations", out root))
+            if (this.m_functionBlock.ConfigRootNode.TryGetNode(DataModelStrings.PluginSection + "\\BlockVariations", out root))
             {
-                ((IPluginBlockStructureElement)this.m_functionBlock).ConfigRootNode.GetNode(DataModelStrings.PluginSection).Remove("BlockVariations");
+                this.m_functionBlock.ConfigRootNode.GetNode(DataModelStrings.PluginSection).Remove("BlockVariations");
             }
         }
 

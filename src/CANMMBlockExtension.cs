@@ -129,7 +129,7 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
         if (parentBlock.ProxyManager != null && parentBlock.ProxyManager.CreateWorking().GetNode(DataModelStrings.ConfigParameters).GetNode(DataModelStrings.PluginSection).GetValue("FeedThroughMode").Value != null)
           IsFT = (Boolean) parentBlock.ProxyManager.CreateWorking().GetNode(DataModelStrings.ConfigParameters).GetNode(DataModelStrings.PluginSection).GetValue("FeedThroughMode").Value;
         else
-          IsFT = (Boolean) ((IPluginBlockStructureElement) parentBlock).ConfigRootNode.GetNode(DataModelStrings.PluginSection).GetValue("FeedThroughMode").Value;
+          IsFT = (Boolean) parentBlock.ConfigRootNode.GetNode(DataModelStrings.PluginSection).GetValue("FeedThroughMode").Value;
         if (IsFT)
         reqChannelType.Unit = reqChannelType.Unit + "_FT";
       }

@@ -947,7 +947,7 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
                     {
                         case pb_AccessPointId.OneTimeInit:
                             {
-                                string blockName = ((IPluginBlockStructureElement)m_FunctionBlock).Name;
+                                string blockName = m_FunctionBlock.Name;
                                 sb.Append(CodeBuilder.GenerateFcnCall("", call.name, new string[] { "ErrorList", "&" + m_CodeVariableName, "\"" + StaticHelper.MakeCConform(blockName) + "\"" }));
                                 break;
                             }
