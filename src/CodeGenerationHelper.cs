@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Threading;
 
 
 namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin {
@@ -15,16 +14,9 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin {
         public static CodeGenerationHelper Instance {
             get {
                 if (m_Instance == null) {
-                    bool lockTaken = false;
-                    try {
-                        Monitor.Enter(CriticalSection, ref lockTaken);
+                    lock (CriticalSection) {
                         if (m_Instance == null) {
                             m_Instance = new CodeGenerationHelper();
-                        }
-                    }
-                    finally {
-                        if (lockTaken) {
-                            Monitor.Exit(CriticalSection);
                         }
                     }
                 }
@@ -38,10 +30,7 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin {
         /// <param name="structType">Definition of the structure. Name = Identifier</param>
         /// <param name="code">The C-Code</param>
         public static void AddTypeAndCode(string structType, string code) {
-            bool lockTaken = false;
-            try {
-                Monitor.Enter(CriticalSection, ref lockTaken);
-
+            lock (CriticalSection) {
                 if (m_RegisterCount.ContainsKey(structType)) {
                     m_RegisterCount[structType] = m_RegisterCount[structType] + 1;
                 }
@@ -51,11 +40,6 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin {
 
                 if (!m_RegisteredTypes.ContainsKey(structType)) {
                     m_RegisteredTypes.Add(structType, code);
-                }
-            }
-            finally {
-                if (lockTaken) {
-                    Monitor.Exit(CriticalSection);
                 }
             }
         }
@@ -68,21 +52,13 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin {
             if (structType == null) {
                 return;
             }
-            bool lockTaken = false;
-            try {
-                Monitor.Enter(CriticalSection, ref lockTaken);
-
+            lock (CriticalSection) {
                 if (m_RegisterCount.ContainsKey(structType)) {
                     m_RegisterCount[structType] = m_RegisterCount[structType] - 1;
                     if (m_RegisterCount[structType] < 1) {
                         m_RegisterCount.Remove(structType);
                         m_RegisteredTypes.Remove(structType);
                     }
-                }
-            }
-            finally {
-                if (lockTaken) {
-                    Monitor.Exit(CriticalSection);
                 }
             }
         }
