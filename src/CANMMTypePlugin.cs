@@ -727,7 +727,7 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
         /// </param>
         public void CleanUp(bool abortionFlag)
         {
-            torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin.CodeGenerationHelper.Clear();
+            CodeGenerationHelper.Clear();
         }
 
         /// <summary>

@@ -2,15 +2,15 @@ using torneTec.HostCoreServer;
 using torneTec.HostCoreServer.IOFunctionLibrary.HilSystem;
 namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
 {
-	[global::torneTec.HostCoreServer.MigrationProviderAttribute("TypeACANMMPlugin", 10, 12)]
-	public class FIUMigrationProvider : global::torneTec.HostCoreServer.MigrationProviderBase<global::torneTec.HostCoreServer.ICoreSerializeNode>
+	[MigrationProvider("TypeACANMMPlugin", 10, 12)]
+	public class FIUMigrationProvider : MigrationProviderBase<ICoreSerializeNode>
 	{
-		public FIUMigrationProvider(global::torneTec.HostCoreServer.Migrator<global::torneTec.HostCoreServer.ICoreSerializeNode> migrator)
+		public FIUMigrationProvider(Migrator<ICoreSerializeNode> migrator)
 			: base(migrator)
 		{
 		}
 
-		public override global::torneTec.HostCoreServer.ICoreSerializeNode MigrateItem(global::torneTec.HostCoreServer.ICoreSerializeNode item)
+		public override ICoreSerializeNode MigrateItem(ICoreSerializeNode item)
 		{
 			var signalPortsNode = SerializationHelper.GetNode(item, "SignalPorts");
 			bool feedThroughMode = false;
@@ -37,7 +37,7 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
 			return MigrateHelper.Finish(item, "1.1.0.1", "1.1.0.2", "TypeACANMMPlugin");
 		}
 
-		private static void MigrateSignalPort(global::torneTec.HostCoreServer.ICoreSerializeNode port, bool feedThroughMode)
+		private static void MigrateSignalPort(ICoreSerializeNode port, bool feedThroughMode)
 		{
 			var portRO = SerializationHelper.GetNode(port, "PortReadOnlyParameters");
 			string assignedChannelType = SerializationHelper.GetElementValue(portRO, "AssignedChannelType").ToString();

@@ -2,15 +2,15 @@ using torneTec.HostCoreServer;
 using System.Collections.Generic;
 namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
 {
-	[global::torneTec.HostCoreServer.MigrationProviderAttribute("TypeACANMMPlugin", 1, 10)]
-	public class LondonCANMMMigrationProvider : global::torneTec.HostCoreServer.MigrationProviderBase<global::torneTec.HostCoreServer.ICoreSerializeNode>
+	[MigrationProvider("TypeACANMMPlugin", 1, 10)]
+	public class LondonCANMMMigrationProvider : MigrationProviderBase<ICoreSerializeNode>
 	{
-		public LondonCANMMMigrationProvider(global::torneTec.HostCoreServer.Migrator<global::torneTec.HostCoreServer.ICoreSerializeNode> migrator)
+		public LondonCANMMMigrationProvider(Migrator<ICoreSerializeNode> migrator)
 			: base(migrator)
 		{
 		}
 
-		public override global::torneTec.HostCoreServer.ICoreSerializeNode MigrateItem(global::torneTec.HostCoreServer.ICoreSerializeNode item)
+		public override ICoreSerializeNode MigrateItem(ICoreSerializeNode item)
 		{
 			IList<string> useCases = new List<string> { "CAN_ISO11898-2_FEEDTHROUGH_OFF", 
 									   "CAN_ISO11898-3_OFF", 

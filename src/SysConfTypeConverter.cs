@@ -5,7 +5,7 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
 {
 	public static class SysConfTypeConverter
 	{
-		public static SignalFlowDirection Convert(torneTec.HostCoreServer.SystemConfiguration.SignalDirection dir)
+		public static SignalFlowDirection Convert(SysConf.SignalDirection dir)
 		{
 			switch (dir)
 			{
@@ -17,7 +17,7 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
 			}
 		}
 
-		public static torneTec.HostCoreServer.SystemConfiguration.SignalDirection Convert(SignalFlowDirection dir)
+		public static SysConf.SignalDirection Convert(SignalFlowDirection dir)
 		{
 			switch (dir)
 			{
@@ -29,7 +29,7 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
 			}
 		}
 
-		public static PortStatus Convert(torneTec.HostCoreServer.SystemConfiguration.PortState state)
+		public static PortStatus Convert(SysConf.PortState state)
 		{
 			switch (state)
 			{
@@ -38,7 +38,7 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
 			}
 		}
 
-		public static torneTec.HostCoreServer.SystemConfiguration.PortState Convert(PortStatus state)
+		public static SysConf.PortState Convert(PortStatus state)
 		{
 			switch (state)
 			{
@@ -48,7 +48,7 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
 			}
 		}
 
-		public static SignalFlowDirection Convert(torneTec.HostCoreServer.SystemConfiguration.PortDirection dir)
+		public static SignalFlowDirection Convert(SysConf.PortDirection dir)
 		{
 			switch (dir)
 			{
@@ -59,7 +59,7 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
 			}
 		}
 
-		public static BlockStatus Convert(torneTec.HostCoreServer.SystemConfiguration.BlockState state)
+		public static BlockStatus Convert(SysConf.BlockState state)
 		{
 			switch (state)
 			{
@@ -69,7 +69,7 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
 			}
 		}
 
-		public static torneTec.HostCoreServer.SystemConfiguration.BlockState Convert(BlockStatus state)
+		public static SysConf.BlockState Convert(BlockStatus state)
 		{
 			switch (state)
 			{
