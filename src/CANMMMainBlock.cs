@@ -904,8 +904,8 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
                 m_BlockConfiguration = new BlockConfiguration(FunctionBlock);
                 BlockConfiguration.SetDefaultParams();
 
-                m_FunctionMatlabConnection = FunctionBlock.AddNewFunction("MatlabBridge", 1);
-                m_FunctionSignal = m_FunctionMatlabConnection.AddNewFunctionSignal("ModelLink", SignalFlowDirection.FlowOut, "dsfloat", 0, 0, 0, 0, string.Empty, 1);
+                m_FunctionMatlabConnection = FunctionBlock.AddNewFunction(PluginStrings.FunctionBlock.MatlabBridge.Name, PluginStrings.FunctionBlock.MatlabBridge.SortingValue);
+                m_FunctionSignal = m_FunctionMatlabConnection.AddNewFunctionSignal(PluginStrings.FunctionBlock.ModelCANCfgPort.Name, SignalFlowDirection.FlowOut, "dsfloat", 0, 0, 0, 0, string.Empty, PluginStrings.FunctionBlock.ModelCANCfgPort.SortingValue);
 
                 m_FunctionSignal.OwnType = "CANMM";
                 m_FunctionSignal.MultipleLinksAllowed = false;

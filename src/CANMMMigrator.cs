@@ -39,16 +39,16 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
       switch (SerializationHelper.GetInternalVersion(item))
       {
         case "1.0":
-          version = 1;
+          version = PluginStrings.Versions.Initial001.InternalVersionNumber;
           break;
         case "1.1.0.1":
-          version = 10;
+          version = PluginStrings.Versions.London010.InternalVersionNumber;
           break;
         case "1.1.0.2":
-          version = 12;
+          version = PluginStrings.Versions.DropBusSignal012.InternalVersionNumber;
           break;
         case "1.1.1":
-          version = 15;
+          version = PluginStrings.Versions.TruckAndTrailer015.InternalVersionNumber;
           break;
         default:
           break;

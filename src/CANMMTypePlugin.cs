@@ -680,14 +680,14 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
             switch (funcLibVersion)
             {
                 case 1:
-                    this.Migrator.MigrateItem(1, functionBlockNode);
+                    this.Migrator.MigrateItem(PluginStrings.Versions.Initial001.InternalVersionNumber, functionBlockNode);
                     break;
                 case 2:
-                    this.Migrator.MigrateItem(10, functionBlockNode);
+                    this.Migrator.MigrateItem(PluginStrings.Versions.London010.InternalVersionNumber, functionBlockNode);
                     break;
                 case 4:
-                    this.Migrator.MigrateItem(12, functionBlockNode);
-                    this.Migrator.MigrateItem(15, functionBlockNode);
+                    this.Migrator.MigrateItem(PluginStrings.Versions.DropBusSignal012.InternalVersionNumber, functionBlockNode);
+                    this.Migrator.MigrateItem(PluginStrings.Versions.TruckAndTrailer015.InternalVersionNumber, functionBlockNode);
                     break;
             }
 

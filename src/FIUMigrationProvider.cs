@@ -2,7 +2,7 @@ using torneTec.HostCoreServer;
 using torneTec.HostCoreServer.IOFunctionLibrary.HilSystem;
 namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
 {
-	[MigrationProvider("TypeACANMMPlugin", 10, 12)]
+	[MigrationProvider("TypeACANMMPlugin", PluginStrings.Versions.London010.InternalVersionNumber, PluginStrings.Versions.DropBusSignal012.InternalVersionNumber)]
 	public class FIUMigrationProvider : MigrationProviderBase<ICoreSerializeNode>
 	{
 		public FIUMigrationProvider(Migrator<ICoreSerializeNode> migrator)

@@ -2,7 +2,7 @@ using torneTec.HostCoreServer;
 using System.Collections.Generic;
 namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
 {
-	[MigrationProvider("TypeACANMMPlugin", 1, 10)]
+	[MigrationProvider("TypeACANMMPlugin", PluginStrings.Versions.Initial001.InternalVersionNumber, PluginStrings.Versions.London010.InternalVersionNumber)]
 	public class LondonCANMMMigrationProvider : MigrationProviderBase<ICoreSerializeNode>
 	{
 		public LondonCANMMMigrationProvider(Migrator<ICoreSerializeNode> migrator)

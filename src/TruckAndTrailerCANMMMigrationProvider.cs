@@ -1,7 +1,7 @@
 using torneTec.HostCoreServer;
 namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
 {
-	[MigrationProvider("TypeACANMMPlugin", 12, 15)]
+	[MigrationProvider("TypeACANMMPlugin", PluginStrings.Versions.DropBusSignal012.InternalVersionNumber, PluginStrings.Versions.TruckAndTrailer015.InternalVersionNumber)]
 	public class TruckAndTrailerCANMMMigrationProvider : MigrationProviderBase<ICoreSerializeNode>
 	{
 		public TruckAndTrailerCANMMMigrationProvider(Migrator<ICoreSerializeNode> migrator)
