@@ -539,7 +539,7 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
         public ICollection<string> ResourceFileNames
         {
             [DebuggerStepThrough]
-            get { var fileNames = new[] { "TypeACANMMPlugin" }; return fileNames; }
+            get { return new[] { "TypeACANMMPlugin" }; }
         }
 
         /// <summary>
@@ -645,9 +645,7 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
                 return false;
             }
 
-            bool result = this.m_CheckedXmlReader.Validate(xmlFile);
-
-            return result;
+            return this.m_CheckedXmlReader.Validate(xmlFile);
         }
         #endregion
 

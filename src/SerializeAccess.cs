@@ -229,13 +229,11 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
 		{
 			if (parent == null)
 				throw new ArgumentNullException("parent");
-			ICoreSerializeNode child;
 			foreach (ICoreSerializeNode node in parent.Nodes)
 			{
 				if (node.Name == childName)
 				{
-					child = node;
-					return child;
+					return node;
 				}
 			}
 			return null;
@@ -253,9 +251,7 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
 			IXmlSerializer xmlSerializer = AssemblyLoader.CreateObject<IXmlSerializer>("torneTec.HostCoreServer.Serialization.XmlSerializer", new object[0]);
 			using (StreamReader streamReader = File.OpenText(fullPath))
 			{
-				ICoreSerializeNode rootNode = xmlSerializer.Read(streamReader);
-
-				return rootNode;
+				return xmlSerializer.Read(streamReader);
 			}
 		}
 	}

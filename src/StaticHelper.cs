@@ -18,8 +18,7 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
             if (parentNode != null)
             {
                parentNode.Add(new ConsistentNode(newNodeName));
-               IConsistentNode node = functionBlock.ConfigRootNode.GetNode(parentNodeName + "\\" + newNodeName);
-               return node;
+               return functionBlock.ConfigRootNode.GetNode(parentNodeName + "\\" + newNodeName);
             }
          }
          catch (ArgumentOutOfRangeException)
@@ -34,8 +33,7 @@ namespace torneTec.HostCoreServer.PluginIOFunctionLibrary.SmartHilCANMMPlugin
          if (parentNode != null)
          {
             parentNode.Add(new ConsistentNode(newNodeName));
-            IConsistentNode node = functionBlock.ConfigRootNode.GetNode(parentNodeName + "\\" + newNodeName);
-            return node;
+            return functionBlock.ConfigRootNode.GetNode(parentNodeName + "\\" + newNodeName);
          }
          return null;
       }
